@@ -492,5 +492,16 @@ namespace SolreTro.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5080/accounts/")]
+        public string AccountServiceUrl
+        {
+            get
+            {
+                return ((string)(this["AccountServiceUrl"]));
+            }
+        }
     }
 }
