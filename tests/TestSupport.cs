@@ -67,9 +67,8 @@ namespace SolreTro.Tests
 
         public static void Run(string file, string arguments)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
             {
-                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 Assert.True(process.ExitCode == 0, file + " " + arguments);
             }
