@@ -134,15 +134,29 @@ namespace SolreTro
                         MT5_location = lt_location[i] + @"\";
                     }
                     
-                    // The return code here is not checked, unlike the probe's.
-                    objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_location, pfx_name);
+                    // A failed export does not stop the others; its code is shown in place of the completion.
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_location, pfx_name);
+                    if (export_code != 0)
+                    {
+                        err_code = export_code;
+                    }
                 }
 
                 for (int i = 0; i < lt_user_loc.Count; i++)
                 {
                     String MT5_user_location = lt_user_loc[i];
-                    objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_user_location, pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_user_location, pfx_name);
+                    if (export_code != 0)
+                    {
+                        err_code = export_code;
+                    }
                 }
+            }
+
+            if (err_code != 0)
+            {
+                MessageBox.Show(this.ErrCodeMap(err_code));
+                return;
             }
 
             MessageBox.Show("憑證匯出完成");
@@ -151,7 +165,8 @@ namespace SolreTro
         /// <summary>
         /// Scans the 64-bit uninstall view first, then the 32-bit Wow6432Node view, so index 0 is
         /// the first 64-bit match when one exists. DisplayName must contain c_name as a
-        /// case-sensitive substring. An entry visible in both views adds its location twice.
+        /// case-sensitive substring, and an entry without an InstallLocation is skipped. An entry
+        /// visible in both views adds its location twice.
         /// Returns false with an empty list when nothing matches.
         /// </summary>
         private bool GetInstallLocation(string c_name, out List<string> lt_location)
@@ -174,10 +189,12 @@ namespace SolreTro
                                 var location = subkey.GetValue("InstallLocation") as string;
 
                                 subkey.ToString();
-                                if (displayName != null && displayName.Contains(c_name))
+                                if (displayName != null && displayName.Contains(c_name) && !string.IsNullOrEmpty(location))
                                 {
                                     lt_location.Add(location);
                                 }
+
+                                subkey.Close();
                             }
 
                             key_64.Close();
@@ -203,10 +220,12 @@ namespace SolreTro
                                 var location = subkey.GetValue("InstallLocation") as string;
 
                                 subkey.ToString();
-                                if (displayName != null && displayName.Contains(c_name))
+                                if (displayName != null && displayName.Contains(c_name) && !string.IsNullOrEmpty(location))
                                 {
                                     lt_location.Add(location);
                                 }
+
+                                subkey.Close();
                             }
 
                             key_64.Close();

@@ -16,6 +16,7 @@ namespace SolreTro.Tests
     public class ExportTests : IDisposable
     {
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\SolreTro.Tests";
+        private const string Uninstall32Key = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\SolreTro.Tests";
 
         private readonly string work = Path.Combine(Path.GetTempPath(), "solretro-" + Guid.NewGuid().ToString("N"));
         private readonly string previousDirectory = Environment.CurrentDirectory;
@@ -46,6 +47,7 @@ namespace SolreTro.Tests
         {
             Environment.CurrentDirectory = previousDirectory;
             RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).DeleteSubKeyTree(UninstallKey);
+            RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).DeleteSubKeyTree(Uninstall32Key, false);
             var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             foreach (string pfx in addedPfx)
@@ -73,6 +75,30 @@ namespace SolreTro.Tests
             }
 
             Assert.False(File.Exists(Path.Combine(installCertificates, "test.pfx")));
+        }
+
+        /// <summary>
+        /// A second "Obbera MoneyWin" entry, in the 32-bit view, is skipped when it has no install
+        /// location, and its failed exports are shown in place of the completion when its folder is gone.
+        /// </summary>
+        [Theory]
+        [InlineData(null, "憑證匯出完成")]
+        [InlineData("removed", "Path Not Found")]
+        public void SecondInstallEntryWithoutLocationOrFolder(string location, string message)
+        {
+            AddCertificate("A123456789");
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).CreateSubKey(Uninstall32Key))
+            {
+                key.SetValue("DisplayName", "Obbera MoneyWin");
+                if (location != null)
+                {
+                    key.SetValue("InstallLocation", Path.Combine(work, location));
+                }
+            }
+
+            Assert.Equal(new[] { message }, ClickExport("A123456789"));
+            Assert.True(File.Exists(Path.Combine(installCertificates, "1002_Live.pfx")));
+            Assert.True(File.Exists(Path.Combine(terminalCertificates, "1002_Live.pfx")));
         }
 
         [Theory]
