@@ -127,12 +127,16 @@ namespace SolreTro.Tests
             }
         }
 
-        /// <summary>Puts a signing certificate with its key for the ID into the user's store.</summary>
+        /// <summary>
+        /// Puts a signing certificate with its key for the ID into the user's store. The key is test.key:
+        /// Mono's store loses a new key whose private exponent or a prime is shorter than usual.
+        /// </summary>
         private void AddCertificate(string id)
         {
             string pfx = Path.Combine(work, id + ".pfx");
-            Ui.Run("openssl", string.Format("req -x509 -newkey rsa:2048 -nodes -keyout {0}.key -out {0}.crt -days 2 -subj \"/OU=OBBERA-CA/CN=TW{1} Obbera\" -addext keyUsage=digitalSignature", pfx, id));
-            Ui.Run("openssl", string.Format("pkcs12 -export -in {0}.crt -inkey {0}.key -out {0} -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", pfx));
+            string key = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.key");
+            Ui.Run("openssl", string.Format("req -x509 -key {2} -out {0}.crt -days 2 -subj \"/OU=OBBERA-CA/CN=TW{1} Obbera\" -addext keyUsage=digitalSignature", pfx, id, key));
+            Ui.Run("openssl", string.Format("pkcs12 -export -in {0}.crt -inkey {1} -out {0} -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", pfx, key));
             Ui.Run("certmgr", "-add -c -p pw My " + pfx);
             addedPfx.Add(pfx);
         }
