@@ -129,7 +129,7 @@ namespace SolreTro.Tests
 
         /// <summary>
         /// Puts a signing certificate with its key for the ID into the user's store. The key is test.key:
-        /// Mono's store loses a new key whose private exponent or a prime is shorter than usual.
+        /// Mono's store loses a new key whose private exponent is a byte shorter than usual.
         /// </summary>
         private void AddCertificate(string id)
         {
