@@ -83,7 +83,7 @@ namespace SolreTro
             // This export is a probe. It writes a throwaway test.pfx to the first install folder,
             // and a non-zero code stops everything before any accounts are fetched. The calls pass
             // the AUTO selection flag and the digital-signature key usage.
-            int err_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, path, "test.pfx");
+            int err_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, path, "test.pfx");
 
             if (err_code != 0)
             {
@@ -135,7 +135,7 @@ namespace SolreTro
                     }
                     
                     // A failed export does not stop the others; its code is shown in place of the completion.
-                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_location, pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, MT5_location, pfx_name);
                     if (export_code != 0)
                     {
                         err_code = export_code;
@@ -145,7 +145,7 @@ namespace SolreTro
                 for (int i = 0; i < lt_user_loc.Count; i++)
                 {
                     String MT5_user_location = lt_user_loc[i];
-                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, (int)(FSCAPI_FLAG_SELCERT_AUTO), (int)(FS_KU_DIGITAL_SIGNATURE), c_ID, MT5_user_location, pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, MT5_user_location, pfx_name);
                     if (export_code != 0)
                     {
                         err_code = export_code;
