@@ -188,7 +188,6 @@ namespace SolreTro
                                 var displayName = subkey.GetValue("DisplayName") as string;
                                 var location = subkey.GetValue("InstallLocation") as string;
 
-                                subkey.ToString();
                                 if (displayName != null && displayName.Contains(c_name) && !string.IsNullOrEmpty(location))
                                 {
                                     lt_location.Add(location);
@@ -219,7 +218,6 @@ namespace SolreTro
                                 var displayName = subkey.GetValue("DisplayName") as string;
                                 var location = subkey.GetValue("InstallLocation") as string;
 
-                                subkey.ToString();
                                 if (displayName != null && displayName.Contains(c_name) && !string.IsNullOrEmpty(location))
                                 {
                                     lt_location.Add(location);
