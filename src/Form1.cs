@@ -35,7 +35,6 @@ namespace SolreTro
             // Obbera MoneyWin Install location
             if (!GetInstallLocation("Obbera MoneyWin", out lt_location))
             {
-                start_location = string.Empty;
                 if (SelectExportLoc(out start_location))
                 {
                     lt_location.Add(start_location);    
@@ -144,8 +143,7 @@ namespace SolreTro
 
                 for (int i = 0; i < lt_user_loc.Count; i++)
                 {
-                    String MT5_user_location = lt_user_loc[i];
-                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, MT5_user_location, pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, lt_user_loc[i], pfx_name);
                     if (export_code != 0)
                     {
                         err_code = export_code;
@@ -257,9 +255,7 @@ namespace SolreTro
                 return false;
             }
 
-            List<string> dirctories = Directory.GetDirectories(startPath).ToList();
-            
-            foreach(string directory in dirctories)
+            foreach(string directory in Directory.GetDirectories(startPath))
             {
                 string path = Path.Combine(directory, @"Config\certificates\");
                 if (Directory.Exists(path))
