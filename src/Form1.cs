@@ -174,15 +174,15 @@ namespace SolreTro
             string registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKey))
             {
-                using (RegistryKey key_6432 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (RegistryKey base_key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 {
-                    using (RegistryKey key_64 = key_6432.OpenSubKey(registryKey))
+                    using (RegistryKey uninstall_key = base_key.OpenSubKey(registryKey))
                     {
-                        if (key_64 != null)
+                        if (uninstall_key != null)
                         {
-                            foreach (String keyName in key_64.GetSubKeyNames())
+                            foreach (String keyName in uninstall_key.GetSubKeyNames())
                             {
-                                RegistryKey subkey = key_64.OpenSubKey(keyName);
+                                RegistryKey subkey = uninstall_key.OpenSubKey(keyName);
                                 var displayName = subkey.GetValue("DisplayName") as string;
                                 var location = subkey.GetValue("InstallLocation") as string;
 
@@ -194,7 +194,7 @@ namespace SolreTro
                                 subkey.Close();
                             }
 
-                            key_64.Close();
+                            uninstall_key.Close();
                         }
                     }
                 }
@@ -204,15 +204,15 @@ namespace SolreTro
             registryKey = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKey))
             {
-                using (RegistryKey key_6432 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (RegistryKey base_key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
-                    using (RegistryKey key_64 = key_6432.OpenSubKey(registryKey))
+                    using (RegistryKey uninstall_key = base_key.OpenSubKey(registryKey))
                     {
-                        if (key_64 != null)
+                        if (uninstall_key != null)
                         {
-                            foreach (String keyName in key_64.GetSubKeyNames())
+                            foreach (String keyName in uninstall_key.GetSubKeyNames())
                             {
-                                RegistryKey subkey = key_64.OpenSubKey(keyName);
+                                RegistryKey subkey = uninstall_key.OpenSubKey(keyName);
                                 var displayName = subkey.GetValue("DisplayName") as string;
                                 var location = subkey.GetValue("InstallLocation") as string;
 
@@ -224,7 +224,7 @@ namespace SolreTro
                                 subkey.Close();
                             }
 
-                            key_64.Close();
+                            uninstall_key.Close();
                         }
                     }
                 }
