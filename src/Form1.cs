@@ -470,7 +470,7 @@ namespace SolreTro
                 // Specify that the link was visited.
                 this.VisitLink();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Unable to open link that was clicked.");
             }
