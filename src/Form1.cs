@@ -65,7 +65,7 @@ namespace SolreTro
 
             string c_ID = tb_ID.Text;
            // 首先必須要設定主旨，這樣FSCAPI才知道要挑選想要的憑證
-           string requiredSer = "OU=OBBERA-CA\n";
+           string requiredOU = "OU=OBBERA-CA\n";
             
             string requiredCN = string.Format("CN=TW{0} Obbera", tb_ID.Text);
             ObberaCAPI objCAPI = new ObberaCAPI();
@@ -82,7 +82,7 @@ namespace SolreTro
             // This export is a probe. It writes a throwaway test.pfx to the first install folder,
             // and a non-zero code stops everything before any accounts are fetched. The calls pass
             // the AUTO selection flag and the digital-signature key usage.
-            int err_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, path, "test.pfx");
+            int err_code = objCAPI.FSCAPIExportPKCS12(requiredOU + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, path, "test.pfx");
 
             if (err_code != 0)
             {
@@ -134,7 +134,7 @@ namespace SolreTro
                     }
                     
                     // A failed export does not stop the others; its code is shown in place of the completion.
-                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, MT5_location, pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredOU + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, MT5_location, pfx_name);
                     if (export_code != 0)
                     {
                         err_code = export_code;
@@ -143,7 +143,7 @@ namespace SolreTro
 
                 for (int i = 0; i < lt_user_loc.Count; i++)
                 {
-                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredSer + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, lt_user_loc[i], pfx_name);
+                    int export_code = objCAPI.FSCAPIExportPKCS12(requiredOU + requiredCN, FSCAPI_FLAG_SELCERT_AUTO, FS_KU_DIGITAL_SIGNATURE, c_ID, lt_user_loc[i], pfx_name);
                     if (export_code != 0)
                     {
                         err_code = export_code;
