@@ -4,7 +4,6 @@ namespace SolreTro
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.IO;
-    using System.Linq;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Microsoft.Win32;
